@@ -41,6 +41,11 @@ public class QuestionAnswers
     /// </summary>
     public bool HasAnswered(string playerId) => answers.ContainsKey(playerId);
 
+    /// <summary>
+    /// True when every given player has answered; nobody to wait for is all in.
+    /// </summary>
+    public bool AllAnswered(IEnumerable<string> playerIds) => playerIds.All(answers.ContainsKey);
+
     /// <summary>What a player answered, or null if they didn't (or aren't playing).</summary>
     public string? AnswerOf(string playerId) =>
         answers.TryGetValue(playerId, out var a) ? a.Value : null;

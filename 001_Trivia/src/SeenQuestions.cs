@@ -20,6 +20,15 @@ public class SeenQuestions
         if (!ids.Contains(id)) ids.Add(id);
     }
 
+    /// <summary>
+    /// A draw that holds an id already listed means the hub ran out of unseen ones, so the topic's
+    /// list starts over and this game's questions begin its next pass.
+    /// </summary>
+    public void StartOverIfRepeated(string topic, IEnumerable<string> drawn)
+    {
+        if (drawn.Any(For(topic).Contains)) Topics[topic] = new List<string>();
+    }
+
     public string ToJson() => JsonSerializer.Serialize(this);
 
     /// <summary>

@@ -1274,7 +1274,7 @@ public class GameController : MonoBehaviour
     private Tally CurrentTally(string label) => new(
         label,
         Ranking.Rank(players, p => p.Value.Score)
-            .Select(r => new TallyLine(r.Place, r.Entry.Key, r.Entry.Value.Name, r.Entry.Value.Score))
+            .Select(r => new TallyLine(r.Place, r.Item.Key, r.Item.Value.Name, r.Item.Value.Score))
             .ToList());
 
     /// <summary>Remembers the latest tally and sends it to every phone in the room.</summary>
@@ -1291,8 +1291,8 @@ public class GameController : MonoBehaviour
         .Select(r => new GameView.ScoreboardLine
         {
             Rank = r.Place,
-            Name = r.Entry.Value.Name, Seat = lobby.SeatOf(r.Entry.Key), Total = r.Entry.Value.Score,
-            RoundScore = r.Entry.Value.RoundScore,
+            Name = r.Item.Value.Name, Seat = lobby.SeatOf(r.Item.Key), Total = r.Item.Value.Score,
+            RoundScore = r.Item.Value.RoundScore,
         })
         .ToList();
 

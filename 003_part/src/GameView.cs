@@ -106,7 +106,7 @@ public class GameView : MonoBehaviour
         if (popStartedAt is { } popped)
         {
             // Capping t at 1 makes the last frame land on scale 1 exactly, and the pop ends there.
-            var t = Mathf.Min(1, (Time.unscaledTime - popped) / TvTransitions.Seconds(TvTransition.In));
+            var t = Mathf.Min(1, (Time.unscaledTime - popped) / TvTransitions.Seconds(TvTransition.Pop));
             // Use LerpUnclamped so the overshoot above 1 briefly grows the text past full size
             // before it settles. Lerp would clamp the bounce away.
             gameText.rectTransform.localScale = Vector3.one * Mathf.LerpUnclamped(PopFrom, 1, EaseOutBack(t));
@@ -389,7 +389,7 @@ public class GameView : MonoBehaviour
             ? $"<size=110><color={TvColours.Accent}>{(winners.Count == 1 ? "Winner" : "Winners")}: {string.Join(" & ", winners)}!</color></size>"
             : "";
 
-        Show(winnerBanner, final ? TvScreen.Final : TvScreen.Scoreboard, TextAlignmentOptions.Top, 124, transition);
+        Show(winnerBanner, final ? TvScreen.GameOver : TvScreen.Scoreboard, TextAlignmentOptions.Top, 124, transition);
         gameText.margin = new Vector4(34, gameText.margin.y, 34, 0);
         board.ShowFrame(PanelTop, final ? ButtonSpace : TextInset);
 
@@ -579,7 +579,7 @@ public class GameView : MonoBehaviour
             motion.Play(transitions.For(screen));
 
         // Subtitles move to the corner only on scoreboard screens, where the middle is full.
-        subtitles.InCorner(screen is TvScreen.Scoreboard or TvScreen.Final);
+        subtitles.InCorner(screen is TvScreen.Scoreboard or TvScreen.GameOver);
     }
 
     private void SetText(string text, TextAlignmentOptions alignment)

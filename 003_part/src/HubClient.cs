@@ -311,7 +311,7 @@ public class HubClient : MonoBehaviour
         {
             // This writes into the caller's dictionary and replaces any "theme" entry already
             // there.
-            data["theme"] = edition.Theme.Roles().ToDictionary(r => r.role, r => r.colour);
+            data["theme"] = edition.Theme.Roles().ToDictionary(r => r.Role, r => r.Value);
         }
         return data;
     }

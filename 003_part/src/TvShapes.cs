@@ -58,7 +58,7 @@ public static class TvShapes
         return text;
     }
 
-    public static void Stretch(RectTransform rect, float inset)
+    public static void Stretch(RectTransform rect, float inset = 0)
     {
         rect.anchorMin = Vector2.zero;
         rect.anchorMax = Vector2.one;

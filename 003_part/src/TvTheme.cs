@@ -44,8 +44,8 @@ public class TvTheme : MonoBehaviour
     // scene this recolours and the file both derive from cannot disagree by hand.
     static (Color from, Color to)[] Map(EditionTheme regular, EditionTheme theme, params string[] roles)
     {
-        var from = regular.Roles().ToDictionary(r => r.role, r => r.hex);
-        var to = theme.Roles().ToDictionary(r => r.role, r => r.hex);
+        var from = regular.Roles().ToDictionary(r => r.Role, r => r.Value);
+        var to = theme.Roles().ToDictionary(r => r.Role, r => r.Value);
         // Every listed role must exist in both themes, or the dictionary lookup throws.
         return roles.Select(role => (TvColours.Parse(from[role]), TvColours.Parse(to[role]))).ToArray();
     }

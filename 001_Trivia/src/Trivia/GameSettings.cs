@@ -21,16 +21,16 @@ public class GameOptions
     public int NumberOfRounds { get; set; }
 
     public int QuestionsPerRound { get; set; }
-    public double TimeToAnswer { get; set; }
-    public double RevealSeconds { get; set; }
-    public double ScoreboardSeconds { get; set; }
-    public double RoundIntroSeconds { get; set; }
+    public float TimeToAnswer { get; set; }
+    public float RevealSeconds { get; set; }
+    public float ScoreboardSeconds { get; set; }
+    public float RoundIntroSeconds { get; set; }
 
     // the final question, after the regular questions
     public bool FinalQuestion { get; set; } = true;
-    public double FinalWagerSeconds { get; set; }
-    public double FinalAnswerSeconds { get; set; }
-    public double FinalRevealSeconds { get; set; }
+    public float FinalWagerSeconds { get; set; }
+    public float FinalAnswerSeconds { get; set; }
+    public float FinalRevealSeconds { get; set; }
     public int MaxPlayers { get; set; }
 
     // the questions of the regular rounds
