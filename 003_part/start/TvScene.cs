@@ -47,6 +47,9 @@ public static class TvScene
         var final = NewToggle("FinalToggle", optionsPanel, "Final Question", 3);
         var revert = NewButton("RevertButton", optionsPanel, "Revert to defaults", -100);
         var (sound, soundValue) = NewSlider("SoundSlider", optionsPanel, "Master volume", 4);
+        // The one range OptionsMenu leaves to the scene: ten steps of volume.
+        sound.wholeNumbers = true;
+        sound.maxValue = 10;
         var (music, musicValue) = NewSlider("MusicSlider", optionsPanel, "Music", 5);
         var (effects, effectsValue) = NewSlider("EffectsSlider", optionsPanel, "Effects", 6);
         var (voice, voiceValue) = NewSlider("VoiceSlider", optionsPanel, "Voice", 7);
@@ -77,7 +80,10 @@ public static class TvScene
         timerBar.transform.SetParent(game.transform, false);
         var timerFill = Stretched(Image(new GameObject("TimerFill"), Regular.Accent));
         timerFill.transform.SetParent(timerBar.transform, false);
-        var timerText = Text("TimerText", game, "", 72, Regular.Text, 860, 365, 160, 100);
+        // The seconds sit beside the bar, and hide with it.
+        var timerText = Text("TimerText", timerBar.gameObject, "", 72, Regular.Text, 0, 0, 160, 100);
+        timerText.rectTransform.anchorMin = timerText.rectTransform.anchorMax = new Vector2(1, 0.5f);
+        timerText.rectTransform.anchoredPosition = new Vector2(130, 0);
         var gameLeft = Stretched(Text("LeftColumn", game, "", 52, Regular.Text, 0, 0, 0, 0));
         gameLeft.rectTransform.anchorMax = new Vector2(0.5f, 1);
         var gameRight = Stretched(Text("RightColumn", game, "", 52, Regular.Text, 0, 0, 0, 0));

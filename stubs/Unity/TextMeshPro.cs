@@ -125,8 +125,8 @@ namespace TMPro
         public void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { }
         public void UpdateVertexData() { }
 
-        /// <summary>What the screen shows: tags dropped when richText is on, noparse content kept.</summary>
-        internal string VisibleText => new(Parse(out _, out _).Select(c => c.c).ToArray());
+        /// <summary>What the screen shows: tags dropped when richText is on, noparse content kept, clear characters left out.</summary>
+        internal string VisibleText => new(Parse(out _, out _).Where(c => c.colour.a > 0).Select(c => c.c).ToArray());
 
         List<(char c, Color32 colour)> Parse(out List<TMP_LinkInfo> links, out int linkCount)
         {
@@ -153,6 +153,12 @@ namespace TMPro
                             if (ColorUtility.TryParseHtmlString(value, out var c)) colour = c;
                         }
                         else if (tag == "/color" && colours.Count > 0) colour = colours.Pop();
+                        else if (tag.StartsWith("alpha=#"))
+                        {
+                            colours.Push(colour);
+                            colour.a = Convert.ToByte(value[1..], 16);
+                        }
+                        else if (tag == "/alpha" && colours.Count > 0) colour = colours.Pop();
                         else if (tag.StartsWith("link=")) links.Add(new TMP_LinkInfo { id = value, linkTextfirstCharacterIndex = chars.Count });
                         else if (tag == "/link" && links.Count > 0 && links[^1].linkTextLength == 0)
                             links[^1] = links[^1] with { linkTextLength = chars.Count - links[^1].linkTextfirstCharacterIndex };
