@@ -88,11 +88,13 @@ namespace UnityEngine
             mainThread.RunQueued();
             behaviours.RemoveAll(b => b.destroyed);
             var now = Ordered(behaviours).ToList();
+            // A coroutine started in this frame's Start or Update waits for the next frame at its first yield.
+            var waiting = routines.ToList();
             foreach (var b in now)
                 if (b.on && !b.started && !b.destroyed && !HasQuit) { b.started = true; Call(b, "Start"); }
             foreach (var b in now)
                 if (b.on && b.started && !b.destroyed && !HasQuit) Call(b, "Update");
-            foreach (var c in routines.ToList())
+            foreach (var c in waiting)
                 if (!c.done && !HasQuit)
                 {
                     if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) c.done = true;
@@ -124,6 +126,7 @@ namespace UnityEngine
             behaviours.Clear();
             routines.Clear();
             mainThread.Clear();
+            SynchronizationContext.SetSynchronizationContext(null);
             PlayerPrefs.Forget();
             Resources.Forget();
             Sentry.Unity.SentrySdk.Close();

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -38,16 +39,29 @@ public sealed class Tv : IDisposable
     public void StartHub(string url, params string[] args)
     {
         hub = HubServer.Build(["--urls", url, .. args]);
-        hub.StartAsync().GetAwaiter().GetResult();
+        hub.Use(async (context, next) =>
+        {
+            while (HoldHub && context.Request.Path.StartsWithSegments("/hub")) await Task.Delay(20);
+            await next(context);
+        });
+        // Off the player's main-thread context, which the test thread carries and only frames run.
+        Task.Run(() => hub.StartAsync()).GetAwaiter().GetResult();
         Hub = hub.Urls.First();
     }
 
-    public void StopHub() => hub.StopAsync().GetAwaiter().GetResult();
+    /// <summary>Stops the hub, cutting what is still open after a second (the TV's connection).</summary>
+    public void StopHub() => Task.Run(() => hub.StopAsync(new CancellationTokenSource(1000).Token)).GetAwaiter().GetResult();
+
+    /// <summary>Holds new connections to the hub at the door while set: a reconnecting TV waits.</summary>
+    public volatile bool HoldHub;
 
     /// <summary>Sets one key of a settings file in the test's copy.</summary>
-    public void Setting(string file, string key, object value)
+    public void Setting(string file, string key, object value) => Setting(Folder, file, key, value);
+
+    /// <summary>Sets one key of a settings file in the copy at that folder (for the constructor's edit).</summary>
+    public static void Setting(string folder, string file, string key, object value)
     {
-        var path = Path.Combine(Folder, "StreamingAssets", file);
+        var path = Path.Combine(folder, "StreamingAssets", file);
         var json = JsonSerializer.Deserialize<Dictionary<string, object>>(File.ReadAllText(path));
         json[key] = value;
         File.WriteAllText(path, JsonSerializer.Serialize(json));
@@ -58,6 +72,8 @@ public sealed class Tv : IDisposable
 
     public void Launch()
     {
+        // A launch is a new process: the host lines' cache (unlike SettingsFiles, it has no Forget) starts empty.
+        typeof(HostLines).GetField("all", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Player.DataPath = Folder;
         Player.PersistentDataPath = Path.Combine(Folder, "data");
         Directory.CreateDirectory(Player.PersistentDataPath);
@@ -79,6 +95,16 @@ public sealed class Tv : IDisposable
 
     public T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>(FindObjectsInactive.Include);
 
+    /// <summary>The scene's object of that name, inactive ones included; null if none.</summary>
+    public GameObject Named(string name) => UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+        .FirstOrDefault(t => t.name == name)?.gameObject;
+
+    /// <summary>The text of the scene's text object of that name, tags and all.</summary>
+    public string Text(string name) => Named(name).GetComponent<TMPro.TMP_Text>().text;
+
+    /// <summary>Whether the hub turns a phone away from the room.</summary>
+    public bool JoinRefused(string room) => Post($"/phones/join?room={room}&name=Zed").TryGetProperty("error", out _);
+
     public GameController Game => Find<GameController>();
 
     public GameState? State => Game.Machine?.State;
@@ -90,6 +116,13 @@ public sealed class Tv : IDisposable
             Player.Step(seconds);
             Thread.Sleep(1);
         }
+    }
+
+    /// <summary>Steps frames for a few real seconds, long enough for what the TV asks of the hub to come back.</summary>
+    public void Wait(double seconds)
+    {
+        var clock = Stopwatch.StartNew();
+        while (clock.Elapsed.TotalSeconds < seconds) Frames(1);
     }
 
     /// <summary>Steps frames until done, failing with what the TV shows if a few real seconds pass first.</summary>
