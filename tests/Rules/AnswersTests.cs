@@ -8,6 +8,7 @@ public class AnswersTests
 
     [Theory]
     [InlineData("londn", "London", true)]        // 6 letters allow one typo
+    [InlineData("Shod", "Shed", false)]          // 4 letters allow none
     [InlineData("Lodnon", "London", true)]       // a swapped pair is one edit
     [InlineData("Jamca", "Jamaica", false)]      // 7 letters allow only one
     [InlineData("Prtugl", "Portugal", true)]     // 8 letters allow two

@@ -35,7 +35,7 @@ public static class AnswerMatcher
         Distance(answer, accepted) <= TyposAllowed(accepted.Length);
 
     // Short answers get none: one edit changes the answer entirely - "Shed" is not "Shod".
-    public static int TyposAllowed(int length) => length switch { <= 3 => 0, <= 7 => 1, _ => 2 };
+    public static int TyposAllowed(int length) => length switch { <= 4 => 0, <= 7 => 1, _ => 2 };
 
     // Punctuation, extra spaces and capital letters don't count.
     public static string Normalize(string text)
