@@ -95,13 +95,14 @@ namespace Trivia.Contracts
         };
 
         /// A reply that loses, for proving the other way round. Over-shooting a number is
-        /// the obvious wrong answer; typed questions get a reply no answer matches.
+        /// the obvious wrong answer, by one where a quarter more rounds back to it (0, 1, 2);
+        /// typed questions get a reply no answer matches.
         public static string Wrong(TriviaQuestion q) => q.Type switch
         {
             QuestionTypes.TrueFalse => q.IsTrue == true ? False : True,
             QuestionTypes.Choice => q.CorrectChoice == 0 ? Letter(1) : Letter(0),
             QuestionTypes.OverUnder => q.Number > q.Line ? Under : Over,
-            QuestionTypes.Number => Format(Math.Round(q.Number!.Value * 1.25)),
+            QuestionTypes.Number => Format(Math.Round(q.Number!.Value * 1.25) is var over && over != q.Number ? over : q.Number.Value + 1),
             _ => "No idea"
         };
 

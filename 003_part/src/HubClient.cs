@@ -254,6 +254,7 @@ public class HubClient : MonoBehaviour
         HostToken = hostToken;
         ErrorReporting.SetRoom(RoomCode);
         FilterProfanity = OptionsMenu.FilterProfanity;
+        await connection.InvokeAsync("SetProfanityFilter", RoomCode, HostToken, FilterProfanity);
         Topics = await connection.InvokeAsync<TopicInfo[]>("GetTopics", RoomCode, HostToken);
         Log($"Room {roomCode} resumed after a restart");
         RoomResumed?.Invoke(roomCode);
@@ -279,7 +280,7 @@ public class HubClient : MonoBehaviour
     public async Task<TriviaQuestion[]> GetQuestionsAsync(string topic, int count)
     {
         var questions = await connection.InvokeAsync<TriviaQuestion[]>("GetQuestions", RoomCode, HostToken, topic, count);
-        Log($"Got {questions.Length} questions, first: \"{questions[0].Question}\" ({questions[0].Type})");
+        Log($"Got {questions.Length} questions, first: \"{questions.FirstOrDefault()?.Question}\" ({questions.FirstOrDefault()?.Type})");
         return questions;
     }
 

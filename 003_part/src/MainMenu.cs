@@ -178,7 +178,7 @@ public class MainMenu : MonoBehaviour
         }
         finally
         {
-            resumeButton.interactable = true;
+            resumeButton.interactable = !hubClient.Outdated && !hubClient.EditionPaused;
         }
     }
 

@@ -24,8 +24,8 @@ public static class SettingsFiles
     private const string FinalQuestionKey = "GameFinalQuestion";
 
     /// <summary>
-    /// scoring alone is checked because Load sets all four fields in one pass and Forget clears
-    /// them together.
+    /// edition alone is checked because Load sets it last of the four, so a file that fails to read
+    /// is read again on the next access, and Forget clears them together.
     /// </summary>
     public static ScoringSettings Scoring { get { Load(); return scoring; } }
     public static GameOptions Options { get { Load(); return options; } }
@@ -47,7 +47,7 @@ public static class SettingsFiles
 
     private static void Load()
     {
-        if (scoring != null)
+        if (edition != null)
         {
             return;
         }
@@ -129,7 +129,7 @@ public static class SettingsFiles
         // file says.
         o.NumberOfRounds = PlayerPrefs.GetInt(RoundsKey, o.NumberOfRounds);
         o.QuestionsPerRound = PlayerPrefs.GetInt(QuestionsPerRoundKey, o.QuestionsPerRound);
-        o.TimeToAnswer = PlayerPrefs.GetInt(TimeToAnswerKey, (int)o.TimeToAnswer);
+        o.TimeToAnswer = PlayerPrefs.HasKey(TimeToAnswerKey) ? PlayerPrefs.GetInt(TimeToAnswerKey) : o.TimeToAnswer;
         // Stored as 1 or 0 by SaveGameOptions. Any other stored number reads as off.
         o.FinalQuestion = PlayerPrefs.GetInt(FinalQuestionKey, o.FinalQuestion ? 1 : 0) == 1;
 

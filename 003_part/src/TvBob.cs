@@ -30,6 +30,7 @@ public class TvBob : MonoBehaviour
     {
         rect.anchoredPosition = restPosition;
         transform.localRotation = Quaternion.identity;
+        if (Breathe != 0) transform.localScale = Vector3.one;
     }
 
     void Update()
@@ -38,7 +39,7 @@ public class TvBob : MonoBehaviour
         float wave = Mathf.Sin((Time.unscaledTime / Period + Phase) * Mathf.PI * 2);
         rect.anchoredPosition = restPosition + Vector2.up * (Height * wave);
         if (SwayDegrees != 0)
-            transform.localRotation = Quaternion.Euler(0,0, SwayDegrees * Mathf.Cos((Time.unscaledTime / Period + Phase) * Mathf.PI));
+            transform.localRotation = Quaternion.Euler(0,0, SwayDegrees * Mathf.Cos((Time.unscaledTime / Period + Phase) * Mathf.PI * 2));
         if (Breathe != 0)
             transform.localScale = Vector3.one * (1 + Breathe * (wave + 1) / 2);
     }

@@ -38,6 +38,7 @@ public class AnswersTests
         ["over"] = new("q", "c", "?", Type: QuestionTypes.OverUnder, Number: 50, Line: 40, Unit: "kg"),
         ["under"] = new("q", "c", "?", Type: QuestionTypes.OverUnder, Number: 30, Line: 40, Unit: "kg"),
         ["number"] = new("q", "c", "?", Type: QuestionTypes.Number, Number: 42, Unit: "km"),
+        ["two"] = new("q", "c", "?", Type: QuestionTypes.Number, Number: 2, Unit: "goals"),
         ["bare"] = new("q", "c", "?", Type: QuestionTypes.Number, Number: 3.5, Unit: " "),
         ["decades"] = new("q", "c", "?", Type: QuestionTypes.Number, Number: 1960, Unit: "years", Decades: true),
         ["order"] = new("q", "c", "?", Type: QuestionTypes.Order, Items: ["a", "b", "c"]),
@@ -52,6 +53,7 @@ public class AnswersTests
     [InlineData("over", "over", "under", "Over (50 kg)")]
     [InlineData("under", "under", "over", "Under (30 kg)")]
     [InlineData("number", "42", "52", "42 km")]
+    [InlineData("two", "2", "3", "2 goals")]               // a quarter more rounds back to 2
     [InlineData("bare", "3.5", "4", "3.5")]
     [InlineData("decades", "1960", "2450", "1960s")]
     [InlineData("order", "", "No idea", "a → b → c")]
