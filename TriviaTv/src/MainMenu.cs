@@ -58,7 +58,7 @@ public class MainMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// The two policies (IE-3.6, Store.md), each readable before anyone signs in — by the address
+    /// The two policies, each readable before anyone signs in — by the address
     /// the network hosts the game at, like the lobby's join address.
     /// </summary>
     private void ShowLegalLinks()
@@ -127,8 +127,7 @@ public class MainMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// A fresh game replaces an abandoned one: the saved game goes before the room is asked for
-    /// (check.md 2.4).
+    /// A fresh game replaces an abandoned one: the saved game goes before the room is asked for.
     /// </summary>
     private async void CreateLobby()
     {
@@ -251,7 +250,7 @@ public class MainMenu : MonoBehaviour
         resumeButton.interactable = false;
     }
 
-    /// <summary>The server stopped minting this game's few rooms (EditionPause.md) — a permanent state.</summary>
+    /// <summary>The server stopped minting this game's few rooms — a permanent state.</summary>
     private void ShowEditionPaused()
     {
         createLobbyButton.interactable = false;

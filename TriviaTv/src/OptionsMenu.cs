@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// The Options panel: the round structure (SharedSpec 4.8.2 — per game, per host, adjustable
+/// The Options panel: the round structure (per game, per host, adjustable
 /// until play starts) and the local settings (one per device).
 /// </summary>
 public class OptionsMenu : MonoBehaviour
@@ -25,9 +25,9 @@ public class OptionsMenu : MonoBehaviour
     [SerializeField] private TMP_Text questionsValueText;
     [SerializeField] private Slider roundsSlider;        // 1–3
     [SerializeField] private TMP_Text roundsValueText;
-    [SerializeField] private Slider timeSlider;          // 1–9, five seconds each: 5–45 s (IE-2.9)
+    [SerializeField] private Slider timeSlider;          // 1–9, five seconds each: 5–45 s
     [SerializeField] private TMP_Text timeValueText;
-    [SerializeField] private Toggle finalToggle;         // the closing Final Question (IE-2.10)
+    [SerializeField] private Toggle finalToggle;         // the closing Final Question
     [SerializeField] private Button revertButton;
 
     [Header("Settings")]
@@ -35,7 +35,7 @@ public class OptionsMenu : MonoBehaviour
     [SerializeField] private TMP_Text soundValueText;
     [SerializeField] private Toggle filterToggle;
     [SerializeField] private Slider musicSlider;          // 0–20 steps of five percent: the source
-    [SerializeField] private TMP_Text musicValueText;      // levels (Mixer.md, IE-6.5)
+    [SerializeField] private TMP_Text musicValueText;      // levels
     [SerializeField] private Slider effectsSlider;
     [SerializeField] private TMP_Text effectsValueText;
     [SerializeField] private Slider voiceSlider;
@@ -62,7 +62,7 @@ public class OptionsMenu : MonoBehaviour
         ShowMix(voiceSlider, voiceValueText, AudioMix.Voice);
     }
 
-    /// <summary>Music, Effects, Voice: each slider shows its source volume in twenty steps (Mixer.md).</summary>
+    /// <summary>Music, Effects, Voice: each slider shows its source volume in twenty steps.</summary>
     private static void ShowMix(Slider slider, TMP_Text valueText, float volume)
     {
         SetRange(slider, 0, 20);
@@ -155,12 +155,12 @@ public class OptionsMenu : MonoBehaviour
     /// <summary>Kept per device.</summary>
     private void OnFilterChanged(bool on) => PlayerPrefs.SetInt(FilterKey, on ? 1 : 0);
 
-    /// <summary>Each mix takes effect at once and is kept (Mixer.md): twenty steps = 1.0 of its source.</summary>
+    /// <summary>Each mix takes effect at once and is kept: twenty steps = 1.0 of its source.</summary>
     private void OnMusicChanged(float step) => AudioMix.Music = Mix(musicSlider, musicValueText, step);
     private void OnEffectsChanged(float step) => AudioMix.Effects = Mix(effectsSlider, effectsValueText, step);
     private void OnVoiceChanged(float step) => AudioMix.Voice = Mix(voiceSlider, voiceValueText, step);
 
-    /// <summary>The displayed percentage belongs to the user (MVP.md MU-6.13).</summary>
+    /// <summary>The displayed percentage belongs to the user.</summary>
     private static float Mix(Slider slider, TMP_Text valueText, float step)
     {
         // Example: step 13 of 20 gives 0.65, shown as "65%".
@@ -176,7 +176,7 @@ public class OptionsMenu : MonoBehaviour
     private void Back()
     {
         // Flushes every pending PlayerPrefs write, including the volume and filter keys set here.
-        PlayerPrefs.Save();                  // AudioMix's volumes — else lost when the app is killed on Android (MU-6.7)
+        PlayerPrefs.Save();                  // AudioMix's volumes — else lost when the app is killed on Android
         Show(options: false);
     }
 
@@ -202,7 +202,7 @@ public class OptionsMenu : MonoBehaviour
         // Reads the slider rather than the stored value, so Awake and the handler share it.
         // AudioListener.volume takes 0 to 1.
         float volume = soundSlider.value / soundSlider.maxValue;
-        AudioListener.volume = volume;      // the master volume, over the mix (MU-6.8)
+        AudioListener.volume = volume;      // the master volume, over the mix
         soundValueText.text = Percent(volume);
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-/// <summary>Makes a player's PRESS visible (PRESS.md P9): on button-down, at that client — the hub's action never returns (V5).</summary>
+/// <summary>Makes a player's PRESS visible: on button-down, at that client — the hub's action never returns.</summary>
 [RequireComponent(typeof(SpriteRenderer))]
 public class PressFeedback : MonoBehaviour
 {

@@ -7,7 +7,7 @@ using UnityEngine;
 
 /// <summary>
 /// Shows the host's room code and QR code — the
-/// join information for everyone else in the room (JackpotHost.md JH-2.4, V3).
+/// join information for everyone else in the room.
 /// </summary>
 public class RoomDisplay : MonoBehaviour
 {
@@ -16,14 +16,14 @@ public class RoomDisplay : MonoBehaviour
     [SerializeField] private UnityEngine.UI.RawImage qrImage;
     [SerializeField] private TMP_Text howToJoinText;
 
-    private const int QuietZone = 4;     // QR minimum: 4 modules of white around the code (V3)
+    private const int QuietZone = 4;     // QR minimum: 4 modules of white around the code
 
     private void Awake()
     {
         ShowEditionName();
     }
 
-    /// <summary>The edition this lobby belongs to, above the code (V9.9).</summary>
+    /// <summary>The edition this lobby belongs to, above the code.</summary>
     private void ShowEditionName()
     {
         EditionSettings edition = SettingsFiles.Edition;

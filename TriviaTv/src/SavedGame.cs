@@ -2,14 +2,14 @@ using System.IO;
 using System.Text.Json;
 using UnityEngine;
 
-/// <summary>Where the saved game lives (check.md 2.3): Application.persistentDataPath.</summary>
+/// <summary>Where the saved game lives: Application.persistentDataPath.</summary>
 public static class SavedGame
 {
     private static string FilePath => Path.Combine(Application.persistentDataPath, "saved-game.json");
 
     public static void Save(GameSnapshot snapshot) => File.WriteAllText(FilePath, snapshot.ToJson());
 
-    /// <summary>The saved game, or null when there is none or it is too old to resume (6.5.3).</summary>
+    /// <summary>The saved game, or null when there is none or it is too old to resume.</summary>
     public static GameSnapshot LoadFresh()
     {
         // No file means no saved game.

@@ -2,7 +2,7 @@ using System.IO;
 using System.Text.Json;
 using UnityEngine;
 
-/// <summary>Where the seen-questions list lives (game.md 2.9.7, Sync.md "the seen set"): one local file beside the options.</summary>
+/// <summary>Where the seen-questions list lives: one local file beside the options.</summary>
 public static class SeenQuestionsFile
 {
     /// <summary>Application.persistentDataPath is Android's own external Android/data/&lt;bundle id&gt;/files folder on the phone.</summary>

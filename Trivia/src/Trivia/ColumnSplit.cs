@@ -7,7 +7,7 @@ public static class ColumnSplit
     // A room that fits in this many rows stays in one column; past it, the rows split in two.
     public const int RowsPerColumn = 8;
 
-    /// /The players sitting in the left column: the left one takes the extra player of an odd count.
+    /// The players sitting in the left column: the left one takes the extra player of an odd count.
     /// One short column stays whole.
     public static int LeftCount(int shown) => shown > RowsPerColumn ? (shown + 1) / 2 : shown;
 }

@@ -20,7 +20,7 @@ public class FakeAutoAnswers
         this.random = random;
     }
 
-    /// /Spreads `playerIds` over the seconds after `now`, replacing any earlier plan.
+    /// Spreads `playerIds` over the seconds after `now`, replacing any earlier plan.
     public void Plan(IEnumerable<string> playerIds, string rightAnswer, double now, string wrongAnswer = WrongAnswer)
     {
         // Fakes from an earlier plan that hadn't answered yet are dropped and never answer.

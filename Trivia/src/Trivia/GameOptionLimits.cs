@@ -1,6 +1,6 @@
 namespace Trivia;
 
-// Where the game's round settings stop - a loaded game.json is clamped to the same ends.
+// Where the game's round settings stop - a loaded gameoptions.json is clamped to the same ends.
 //
 // "2-8 questions per round, 1-3 rounds", with the time to answer in five-second steps.
 public static class GameOptionLimits
@@ -14,7 +14,7 @@ public static class GameOptionLimits
     public static int QuestionsPerRound(int n) => Math.Clamp(n, MinQuestionsPerRound, MaxQuestionsPerRound);
     public static int Rounds(int n) => Math.Clamp(n, MinRounds, MaxRounds);
 
-    /// /Rounds a requested seconds value to the nearest step, then keeps it in the allowed span.
+    /// Rounds a requested seconds value to the nearest step, then keeps it in the allowed span.
     public static int TimeToAnswer(double seconds) => Math.Clamp(
         (int)Math.Round(seconds / TimeToAnswerStep, MidpointRounding.AwayFromZero) * TimeToAnswerStep,
         MinTimeToAnswer, MaxTimeToAnswer);

@@ -6,7 +6,7 @@ public static class GameOverReveal
     // From this rank up the leaderboard is revealed one rank at a time.
     public const int OneAtATimeFrom = 3;
 
-    /// /The ranks revealed into, in order: one past the lowest rank first, then 4 if anyone ranks
+    /// The ranks revealed into, in order: one past the lowest rank first, then 4 if anyone ranks
     /// below the top three, then 3 and 2 where someone holds them, and 1 last.
     public static List<int> Steps(IEnumerable<int> ranks)
     {

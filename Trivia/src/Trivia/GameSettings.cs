@@ -3,7 +3,7 @@ using Trivia.Contracts;
 
 namespace Trivia;
 
-// The rules of the game, which Data/scoring.json and Data/game.json (kebab-case) can change.
+// The rules of the game, which StreamingAssets/scoring.json and gameoptions.json (kebab-case) can change.
 public class ScoringSettings
 {
     public double CorrectAnswer { get; set; }
@@ -39,7 +39,7 @@ public class GameOptions
     public int MinPlayersToStart { get; set; }
 }
 
-// appsettings.json's ServerSettings: where the hub is, how players reach it, and Sentry's settings
+// server.json: where the hub is, how players reach it, and Sentry's settings
 public class ServerSettings
 {
     public string HubUrl { get; set; }
@@ -101,7 +101,7 @@ public class EditionSettings
     public EditionTheme Theme { get; set; } = new();
     public bool IsRegular => string.IsNullOrEmpty(Id);
 
-    /// /What's wrong with this file, or null if the edition's name, id and colours are usable.
+    /// What's wrong with this file, or null if the edition's name, id and colours are usable.
     public string? Problem()
     {
         // Checks stop at the first problem, so the file's problems are reported one at a time.
@@ -148,7 +148,7 @@ public class EditionTheme
         ("muted-text", MutedText), ("text-on-accent", TextOnAccent),
     ];
 
-    /// /What's wrong with these colours, or null if every one of them is a colour.
+    /// What's wrong with these colours, or null if every one of them is a colour.
     public string? Problem()
     {
         // A value is null only when the file sets it to null; an omitted key keeps its default.
@@ -170,7 +170,7 @@ public static class GameSettings
 
     public static T? Parse<T>(string json) => JsonSerializer.Deserialize<T>(json, Json);
 
-    /// /What's wrong with these settings taken together, or null: scoring.json needs a round
+    /// What's wrong with these settings taken together, or null: scoring.json needs a round
     /// multiplier for every round a game can have, and at least three.
     public static string? Problem(ScoringSettings scoring, GameOptions options)
     {
@@ -182,8 +182,8 @@ public static class GameSettings
     }
 }
 
-/// - What survives a server restart: the room, its players and their scores, the game's choices,
-///   the questions it drew and how far it had got.
+/// What survives a server restart: the room, its players and their scores, the game's choices,
+/// the questions it drew and how far it had got.
 public sealed class GameSnapshot
 {
     /// <summary>

@@ -81,7 +81,7 @@ public class GameStateMachine
         return Move(from, from == GameState.Scoreboard ? GameState.RoundIntro : GameState.Question);
     }
 
-    /// /Restores a game from its saved position, from the lobby only.
+    /// Restores a game from its saved position, from the lobby only.
     public bool Resume(int questionCount, int questionsPerRound, int questionIndex, bool atFinal, bool hasFinal = true)
     {
         if (State != GameState.Lobby || questionIndex < 0 || questionIndex >= questionCount)

@@ -12,7 +12,7 @@ public class Lobby
         public readonly string Name = name;
         public readonly bool Connected = connected;
 
-        /// /Their place in the column.
+        /// Their place in the column.
         public readonly int Seat = seat;
     }
 
@@ -43,7 +43,7 @@ public class Lobby
         return seat;
     }
 
-    /// /Keeps their place and seat in the room.
+    /// Keeps their place and seat in the room.
     public void Disconnect(string id) => SetConnected(id, false);
 
     public void Reconnect(string id) => SetConnected(id, true);
@@ -56,7 +56,7 @@ public class Lobby
         PickVip();
     }
 
-    /// /What's holding the game back, for the VIP to see - null if nothing is.
+    /// What's holding the game back, for the VIP to see - null if nothing is.
     public string? StartBlockedBy(int minPlayers)
     {
         // Disconnected members count toward the minimum.
