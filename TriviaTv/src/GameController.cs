@@ -107,7 +107,7 @@ public class GameController : MonoBehaviour
                 // The Final's intro sting; wagers are not closed before it has played out.
                 finalRollEndsAt = Time.time + tvAudio.PlayFinalIntro();
                 tvAudio.SpeakFinalIntro();
-                tvAudio.SayHost(host.Pick("before-final"));
+                tvAudio.SayHost(host.Pick(HostCommentary.BeforeFinal));
                 // The intro lasts the configured seconds or the speech plus a beat, whichever is
                 // longer. With 4 s configured and 6.2 s of speech left, it holds for 6.7 s.
                 moveOnAt = Time.time + Mathf.Max(opts.RoundIntroSeconds, tvAudio.SpeechSecondsLeft + AfterSpeechSeconds);
@@ -153,7 +153,7 @@ public class GameController : MonoBehaviour
                 // One shuffle of the choices, for the TV and the phones alike.
                 finalQuestion = QuestionReplies.WithChoicesShuffled(finalQuestion, ChoiceRandom);
                 // Order: one shuffle shows every TV and phone the same jumbled list.
-                shownItems = Current.Type == "order" ? Shuffled(Current.Items) : new List<string>();
+                shownItems = Current.Type == QuestionTypes.Order ? Shuffled(Current.Items) : new List<string>();
                 // The shuffles above must come first: the TV call, OpenQuestion's phone data and
                 // the fakes' replies all read the shuffled final question and shownItems.
                 questionEndsAt = Time.time + opts.FinalAnswerSeconds;
@@ -521,7 +521,7 @@ public class GameController : MonoBehaviour
                 // A short line from the host, now and then, while people sit in the lobby.
                 if (Time.time >= nextLobbyLine)
                 {
-                    tvAudio.SayHost(host.Pick("lobby"));
+                    tvAudio.SayHost(host.Pick(HostCommentary.Lobby));
                     nextLobbyLine = Time.time + LobbyLineEverySeconds;
                 }
                 return;
@@ -751,7 +751,7 @@ public class GameController : MonoBehaviour
                     previousLeaders = new List<string>();
                     tvAudio.StopSpeaking();
                     tvAudio.PlayGameStart();
-                    tvAudio.SayHost(host.Pick("game-start"));
+                    tvAudio.SayHost(host.Pick(HostCommentary.GameStart));
                 }
                 // Round points always start over here; the scoreboard shows them beside the
                 // totals.
@@ -779,7 +779,7 @@ public class GameController : MonoBehaviour
                 // One shuffle: the TV and the phones show the same order.
                 questions[Machine.QuestionIndex] = QuestionReplies.WithChoicesShuffled(Current, ChoiceRandom);
                 // Order: one shuffle here, so the phones and the TV show the same list.
-                shownItems = Current.Type == "order" ? Shuffled(Current.Items) : new List<string>();
+                shownItems = Current.Type == QuestionTypes.Order ? Shuffled(Current.Items) : new List<string>();
                 questionEndsAt = Time.time + SettingsFiles.Options.TimeToAnswer;
                 gameView.ShowQuestion(Machine.Round + 1, Machine.RoundCount, Machine.QuestionInRound + 1,
                     Machine.QuestionsPerRound, Multiplier,
@@ -1223,12 +1223,12 @@ public class GameController : MonoBehaviour
     {
         // Each branch keys by who replied. Players with no reply are absent, and Credit reads them
         // as 0.
-        if (Current.Type == "number")
+        if (Current.Type == QuestionTypes.Number)
         {
             // Number questions need a Number; Value on a null throws.
             return PartialCredit.ByExactNumber(answers.Replies, Current.Number.Value);
         }
-        if (Current.Type == "order")
+        if (Current.Type == QuestionTypes.Order)
         {
             // Whole-order only.
             return answers.Replies.ToDictionary(
@@ -1243,7 +1243,7 @@ public class GameController : MonoBehaviour
     private double Credit(string playerId) => credits.TryGetValue(playerId, out var c) ? c : 0;
 
     /// <summary>The reply in its on-screen form: items joined with arrows, and the rest untouched.</summary>
-    private string ShowReply(string reply) => Current.Type == "order"
+    private string ShowReply(string reply) => Current.Type == QuestionTypes.Order
         ? QuestionReplies.OrderItems(shownItems, reply) is { } items ? string.Join(" → ", items) : reply
         : QuestionReplies.Show(Current, reply);
 
@@ -1261,12 +1261,12 @@ public class GameController : MonoBehaviour
     }
 
     /// <summary>The reply an auto-answering fake writes when it means to be right.</summary>
-    public string FakeRightReply() => Current.Type == "order"
+    public string FakeRightReply() => Current.Type == QuestionTypes.Order
         ? QuestionReplies.OrderReply(shownItems, Current.Items)
         : QuestionReplies.Accepted(Current)[0];
 
     /// <summary>The reply an auto-answering fake writes when it means to be wrong.</summary>
-    public string FakeWrongReply() => Current.Type == "order"
+    public string FakeWrongReply() => Current.Type == QuestionTypes.Order
         ? QuestionReplies.OrderReply(shownItems, shownItems) // the shown order, which isn't the right order
         : QuestionReplies.Wrong(Current);
 
@@ -1312,11 +1312,11 @@ public class GameController : MonoBehaviour
             ["secondsLeft"] = Math.Round(Math.Max(0f, questionEndsAt - Time.time), 1),
         };
         // Each type adds only its own fields; trueFalse adds none.
-        if (Current.Type == "choice")
+        if (Current.Type == QuestionTypes.Choice)
         {
             data["choices"] = Current.Choices;
         }
-        if (Current.Type == "number")
+        if (Current.Type == QuestionTypes.Number)
         {
             // A missing unit is sent as an empty string, and a null Decades is sent as false.
             data["unit"] = Current.Unit ?? "";
@@ -1326,7 +1326,7 @@ public class GameController : MonoBehaviour
             data["step"] = Current.SliderStep;
             data["decades"] = Current.Decades == true;
         }
-        if (Current.Type == "order")
+        if (Current.Type == QuestionTypes.Order)
         {
             data["items"] = shownItems;
         }
@@ -1334,13 +1334,13 @@ public class GameController : MonoBehaviour
     }
 
     /// <summary>The question as the host reads it out: a true or false question is marked as one.</summary>
-    private string TvQuestionText() => Current.Type == "trueFalse"
+    private string TvQuestionText() => Current.Type == QuestionTypes.TrueFalse
         ? "True or false? " + Current.Question
         : Current.Question;
 
     /// <summary>Order questions show their items on the TV, in the shown order. Other types need nothing here.</summary>
     private string TvQuestionDetail() =>
-        Current.Type == "order" ? string.Join("  ·  ", shownItems) : null;
+        Current.Type == QuestionTypes.Order ? string.Join("  ·  ", shownItems) : null;
 
     // Everyone on show at the table, and a mark for whoever has answered.
     private List<(string Name, int Seat, bool Answered)> AnsweredRows() => players
@@ -1349,7 +1349,7 @@ public class GameController : MonoBehaviour
 
     /// <summary>Choice questions get their answers drawn out on the TV, in the same order as the phones.</summary>
     private IReadOnlyList<string> TvChoices() =>
-        Current.Type == "choice" ? Current.Choices : null;
+        Current.Type == QuestionTypes.Choice ? Current.Choices : null;
 
     private Dictionary<string, object> LobbyData() => new()
     {
@@ -1375,7 +1375,7 @@ public class GameController : MonoBehaviour
             // The shown answer either way, so a player who typed it short is told the fuller truth.
             ["answer"] = QuestionReplies.Shown(Current),
         };
-        if (Current.Type == "order")
+        if (Current.Type == QuestionTypes.Order)
         {
             // An order question also shows the order itself.
             data["order"] = Current.Items;

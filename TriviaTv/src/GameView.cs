@@ -74,8 +74,8 @@ public class GameView : MonoBehaviour
         TvShapes.Dress(transform);
         board = new TvBoard((RectTransform)gamePanel.transform, gameText);
         motion = new TvMotion((RectTransform)gamePanel.transform, gamePanelFade);
-        leftBadges = new TvBadgeList(leftColumn, 8);
-        rightBadges = new TvBadgeList(rightColumn, 8);
+        leftBadges = new TvBadgeList(leftColumn, TvColumns.RowsPerColumn);
+        rightBadges = new TvBadgeList(rightColumn, TvColumns.RowsPerColumn);
         scoreboardMotion = new TvScoreboardMotion(leftColumn, rightColumn, leftBadges, rightBadges);
         confetti = new TvConfetti((RectTransform)gamePanel.transform);
         subtitles = FindFirstObjectByType<Subtitles>(FindObjectsInactive.Include);
@@ -166,11 +166,11 @@ public class GameView : MonoBehaviour
     /// An invisible tick keeps names without a wager lined up with the ticked ones at 2.6em.
     /// </summary>
     private static string WagerRow(string name, bool wagered) => wagered
-        ? $"<line-height=100%><color=#4CFF7A>✔</color><pos=2.6em><noparse>{name}</noparse>"
+        ? $"<line-height=100%>{TvColours.CorrectMark}<pos=2.6em><noparse>{name}</noparse>"
         : $"<line-height=100%><alpha=#00>✔</alpha><pos=1.3em><color={TvColours.Muted}>…</color><pos=2.6em><color={TvColours.Muted}><noparse>{name}</noparse></color>";
 
     public void ShowFinalQuestion(string category, string question, float secondsToAnswer, string detail, IReadOnlyList<string> choices)
-        => ShowQuestion($"Final Question · {category}", question, secondsToAnswer, detail, choices);
+        => ShowQuestion($"{FinalHeader} · {category}", question, secondsToAnswer, detail, choices);
 
     public void ShowQuestion(
         int round,
@@ -209,10 +209,10 @@ public class GameView : MonoBehaviour
             TextAlignmentOptions.Center,
             transition: true);
 
-        var inTiles = choices != null ? board.ShowTiles(choices) : 108f;
+        var inTiles = choices != null ? board.ShowTiles(choices) : TvBoard.BottomSpace;
         board.ShowFrame(QuestionTop, inTiles);
         // The bottom margin clears the tiles. With no choices it is 108 − 60 + 34 = 82.
-        gameText.margin = new Vector4(34, 199, 34, inTiles - TextInset + 34);
+        gameText.margin = new Vector4(PanelPadding, 199, PanelPadding, inTiles - TextInset + PanelPadding);
         gameText.fontSizeMin = QuestionMinSize;
         gameText.fontSizeMax = QuestionMaxSize;
         gameText.enableAutoSizing = true;
@@ -330,7 +330,7 @@ public class GameView : MonoBehaviour
     private float ShowAnswer(string question, string answer, string after = "")
     {
         Show(
-            $"<size=52><noparse>{question}</noparse></size>\n<size=96><color={TvColours.Accent}><link=glow><noparse>{answer}</noparse></link></color></size>{after}",
+            $"<size=52><noparse>{question}</noparse></size>\n<size=96><color={TvColours.Accent}><link={TvGlow.Link}><noparse>{answer}</noparse></link></color></size>{after}",
             TvScreen.Reveal,
             TextAlignmentOptions.Top,
             124,
@@ -346,19 +346,19 @@ public class GameView : MonoBehaviour
     {
         // This keeps the top margin Show set and drops the bottom one. ForceMeshUpdate makes
         // textBounds match the new text this frame, not the last layout.
-        gameText.margin = new Vector4(34, gameText.margin.y, 34, 0);
+        gameText.margin = new Vector4(PanelPadding, gameText.margin.y, PanelPadding, 0);
         gameText.ForceMeshUpdate();
 
         // With a top margin of 124 and text 200 tall, the frame is 60 + 124 + 200 + 48 = 432, and
         // the rows start at 466.
         var height = TextInset + gameText.margin.y + gameText.textBounds.size.y + PanelTextGap;
         board.ShowFrameFromTop(top, height);
-        return height + 34;
+        return height + ListGap;
     }
 
     private static string RevealRow(RevealLine line)
     {
-        var mark = line.Correct ? "<color=#4CFF7A>✔</color>" : "<color=#FF6B6B>✘</color>";
+        var mark = line.Correct ? TvColours.CorrectMark : TvColours.WrongMark;
         var typed = line.Typed == null ? "<i>no answer</i>" : $"<noparse>{Shorten(line.Typed)}</noparse>";
         return $"{mark} <noparse>{line.Name}</noparse>: {typed}";
     }
@@ -372,7 +372,7 @@ public class GameView : MonoBehaviour
     public void ShowScoreboard(string title, IReadOnlyList<ScoreboardLine> lines, bool final, int shownFrom = 1, string answer = null, bool transition = true)
     {
         // The community check uses the full count, before TopShown trims the list.
-        if (RoomMode.IsCommunity(lines.Count)) title += " · Top 16 players";
+        if (RoomMode.IsCommunity(lines.Count)) title += $" · Top {RoomMode.FocusedMaxPlayers} players";
 
         // The whole field is kept so that moves can start from earlier totals, including players
         // who drop out of the shown rows.
@@ -390,7 +390,7 @@ public class GameView : MonoBehaviour
             : "";
 
         Show(winnerBanner, final ? TvScreen.GameOver : TvScreen.Scoreboard, TextAlignmentOptions.Top, 124, transition);
-        gameText.margin = new Vector4(34, gameText.margin.y, 34, 0);
+        gameText.margin = new Vector4(PanelPadding, gameText.margin.y, PanelPadding, 0);
         board.ShowFrame(PanelTop, final ? ButtonSpace : TextInset);
 
         headerText.text = title;
@@ -453,7 +453,7 @@ public class GameView : MonoBehaviour
     private void ShowFinalAnswer(string answer, int rows, string title)
     {
         // With more than 8 rows, the answer goes in the header, shortened, instead of its own box.
-        if (rows > 8)
+        if (rows > TvColumns.RowsPerColumn)
         {
             headerText.text = $"{title} · The answer was <noparse>{Shorten(answer)}</noparse>";
             return;
@@ -489,7 +489,7 @@ public class GameView : MonoBehaviour
         return rank <= 3 ? $"<color={TvColours.Accent}>{row}</color>" : row;
     }
 
-    private void ShowColumns(IEnumerable<(string row, string name, int seat)> rows, float top, float bottom, float size = 52, float inset = TextInset)
+    private void ShowColumns(IEnumerable<(string row, string name, int seat)> rows, float top, float bottom, float size = ListSize, float inset = TextInset)
     {
         var all = rows.ToList();
 
@@ -506,7 +506,7 @@ public class GameView : MonoBehaviour
 
         // The space leaves room for the badge. The returned split sets which badges go left, and
         // RowAt relies on it.
-        leftRows = TvColumns.Fill(leftColumn, rightColumn, all.Select(r => "<space=1.3em>" + r.row));
+        leftRows = TvColumns.Fill(leftColumn, rightColumn, all.Select(r => TvBadgeList.RowIndent + r.row));
 
         leftBadges.Show(all.Take(leftRows)
             .Select(r => (r.name, r.seat))

@@ -111,7 +111,7 @@ public class HubClient : MonoBehaviour
             // Matched against the hub's exact text, so a change to that message stops the check.
             // This is queued before LoseRoom, so Outdated is already true when RoomClosed's
             // subscribers run. A null error skips it.
-            if (error?.Message.Contains("This version of Quiz Kaboom is out of date.") == true)
+            if (error?.Message.Contains(Protocol.OutdatedRefusal) == true)
                 mainThreadQueue.Enqueue(TurnedAway);
             mainThreadQueue.Enqueue(() => LoseRoom("connection closed"));
             return Task.CompletedTask;
@@ -146,12 +146,12 @@ public class HubClient : MonoBehaviour
         connected = ConnectAsync();
     }
 
-    private static string WithVersion(string url) => $"{url}{(url.Contains('?') ? '&' : '?')}v={3}";
+    private static string WithVersion(string url) => $"{url}{(url.Contains('?') ? '&' : '?')}{Protocol.QueryKey}={Protocol.Version}";
 
     /// <summary>The hub turned this version of the game away as out of date.</summary>
     private void TurnedAway()
     {
-        Log($"Turned away: protocol {3} is out of date");
+        Log($"Turned away: protocol {Protocol.Version} is out of date");
         Outdated = true;
         OutdatedTurnedAway?.Invoke();
     }

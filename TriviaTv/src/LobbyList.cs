@@ -56,7 +56,7 @@ public class LobbyList : MonoBehaviour
         leftColumn.text = rightColumn.text = "";
 
         // With 425 and 815 a row is (815 − 425) / 8 = 48.75 high, giving eight rows per column.
-        var spread = (listBottom - listTop) / 8f;
+        var spread = (listBottom - listTop) / ColumnSplit.RowsPerColumn;
         Place(leftColumn, spread);
         Place(rightColumn, spread);
 
@@ -118,7 +118,7 @@ public class LobbyList : MonoBehaviour
     /// <summary>A name, in the accent when its player is the VIP; dimmed when their
     /// connection is dropped.</summary>
     private string Line(Lobby.Member p) =>
-        !p.Connected ? $"<color=#FFFFFF66><noparse>{p.Name}</noparse></color>" :
+        !p.Connected ? $"<color={TvColours.Disconnected}><noparse>{p.Name}</noparse></color>" :
         p.Id == gameController.LobbyVip ? $"<color={TvColours.Accent}><noparse>{p.Name}</noparse></color>" :
         $"<noparse>{p.Name}</noparse>";
 }

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public class LobbyRow : MonoBehaviour, IPointerEnterHandler, ISelectHandler, IDeselectHandler
 {
     // The kick mark, in red.
-    private const string KickMark = " <color=#FF6B6B>✘</color>";
+    private const string KickMark = " " + TvColours.WrongMark;
 
     // The share of the row's height the badge takes.
     private const float BadgeShare = 0.85f;
@@ -100,7 +100,7 @@ public class LobbyRow : MonoBehaviour, IPointerEnterHandler, ISelectHandler, IDe
         rect.anchoredPosition = new Vector2(ink.center.x, mean);          // local to the name
         rect.sizeDelta = new Vector2(ink.size.x, rowHeight * DroppedLineShare);
         var line = gameObject.GetComponent<Image>();
-        ColorUtility.TryParseHtmlString("#FF6B6B", out var red);
+        ColorUtility.TryParseHtmlString(TvColours.DroppedLine, out var red);
         line.color = red;
         // The row has to stay the only click target.
         line.raycastTarget = false;

@@ -48,8 +48,8 @@ public class OptionsMenu : MonoBehaviour
     {
         // Ranges go first because a slider clamps any value it is given to its current min and
         // max.
-        SetRange(questionsSlider, 2, 8);
-        SetRange(roundsSlider, 1, 3);
+        SetRange(questionsSlider, GameOptionLimits.MinQuestionsPerRound, GameOptionLimits.MaxQuestionsPerRound);
+        SetRange(roundsSlider, GameOptionLimits.MinRounds, GameOptionLimits.MaxRounds);
         SetRange(timeSlider, 1, 9);
         ShowGameOptions();
         // The stored fraction becomes a slider step. If maxValue were 10, then 0.5 would give 5.
@@ -120,7 +120,7 @@ public class OptionsMenu : MonoBehaviour
         questionsSlider.SetValueWithoutNotify(options.QuestionsPerRound);
         roundsSlider.SetValueWithoutNotify(options.NumberOfRounds);
         // Seconds to steps: 25 s gives step 5.
-        timeSlider.SetValueWithoutNotify((float)options.TimeToAnswer / 5);
+        timeSlider.SetValueWithoutNotify(options.TimeToAnswer / GameOptionLimits.TimeToAnswerStep);
         finalToggle.SetIsOnWithoutNotify(options.FinalQuestion);
         questionsValueText.text = options.QuestionsPerRound.ToString();
         roundsValueText.text = options.NumberOfRounds.ToString();
@@ -134,7 +134,7 @@ public class OptionsMenu : MonoBehaviour
         options.QuestionsPerRound = (int)questionsSlider.value;
         options.NumberOfRounds = (int)roundsSlider.value;
         // Steps 1–9 give 5–45 s. Step 5 gives 25 s.
-        options.TimeToAnswer = (int)timeSlider.value * 5;
+        options.TimeToAnswer = (int)timeSlider.value * GameOptionLimits.TimeToAnswerStep;
         SettingsFiles.SaveGameOptions();
         ShowGameOptions();
     }

@@ -46,6 +46,6 @@ public class TopicListDisplay : MonoBehaviour
         // noparse keeps tags inside a topic's name from being read as rich text.
         listText.text = string.Join("\n", all
             .Skip(start).Take(VisibleRows)
-            .Select(t => t.Id == gameController.Topic ? "<color=" + TvColours.Accent + ">● <noparse>" + t.Name + "</noparse></color>" : "<color=#FFFFFFAA>○ <noparse>" + t.Name + "</noparse></color>"));
+            .Select(t => t.Id == gameController.Topic ? "<color=" + TvColours.Accent + ">● <noparse>" + t.Name + "</noparse></color>" : "<color=" + TvColours.Unpicked + ">○ <noparse>" + t.Name + "</noparse></color>"));
     }
 }

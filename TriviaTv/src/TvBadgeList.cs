@@ -13,7 +13,7 @@ public class TvBadgeList
     readonly TMP_Text column;
     readonly List<TvBadge> badges = new();
 
-    public TvBadgeList(TMP_Text column, int rows = 8)
+    public TvBadgeList(TMP_Text column, int rows = TvColumns.RowsPerColumn)
     {
         this.column = column;
         // Badges are children of the column, so their local positions are in its space; the column

@@ -62,7 +62,7 @@ public class TvBoard
         frame.SetAsFirstSibling();
         var inner = TvShapes.NewImage("Inner", frame, TvColours.Panel, 32f);
         // The 10 px inset leaves a ring of the accent backing showing round the inner panel.
-        TvShapes.Stretch(inner.rectTransform, StripGap);
+        TvShapes.Stretch(inner.rectTransform, 10f);
         KeepSolidDuringFades(inner.rectTransform);
         for (int i = 0; i < MaxChoices; i++)
             tiles.Add(NewTile(parent, i, textStyle));
@@ -116,7 +116,7 @@ public class TvBoard
             r.anchorMax = r.anchorMin = new Vector2(0, 0.5f);
             // Badges step 66 px from x = 358 on the strip's left edge, so the sixteenth sits at
             // 358 + 15 × 66 = 1348.
-            r.anchoredPosition = new Vector2(358 + i * 66f, 0);
+            r.anchoredPosition = new Vector2(StripTextWidth + StripHeight / 2 + i * (StripHeight + StripGap), 0);
         }
         var steady = TvNumbers.Steady(done, players.Count);
         answeredText.text = community
@@ -191,7 +191,7 @@ public class TvBoard
         // Index picks both the fill and the edge colour, so it must stay below
         // TvColours.Answers.Length.
         var image = TvShapes.NewImage($"Tile {Trivia.Contracts.QuestionReplies.Letter(index)}", parent,
-            TvColours.Answers[index], StripBottom);
+            TvColours.Answers[index], 26f);
         TvShapes.Raise(image, TvColours.AnswerEdges[index], 12f);
 
         var badge = TvShapes.NewImage("Badge", image.rectTransform, TvColours.Black, 38);

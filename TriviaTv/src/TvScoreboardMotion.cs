@@ -36,7 +36,7 @@ public class TvScoreboardMotion
         leaving = new GameObject("Leaving", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
         leaving.transform.SetParent(left.transform.parent, false);
         leaving.raycastTarget = false;
-        leavingBadges = new TvBadgeList(leaving, 16);
+        leavingBadges = new TvBadgeList(leaving, RoomMode.FocusedMaxPlayers);
         leaving.gameObject.SetActive(false);
     }
 
@@ -96,12 +96,12 @@ public class TvScoreboardMotion
     }
 
     string LeavingText(float progress) =>
-        string.Join("\n", leavers.Select(l => "<space=1.3em>" + l.Text(Count(l, progress), progress >= 0.5f)));
+        string.Join("\n", leavers.Select(l => TvBadgeList.RowIndent + l.Text(Count(l, progress), progress >= 0.5f)));
 
     void Apply(float progress)
     {
         // The text switches to the new standing halfway through the glide.
-        TvColumns.Fill(left, right, rows.Select(r => "<space=1.3em>" + r.Text(Count(r, progress), progress >= 0.5f)));
+        TvColumns.Fill(left, right, rows.Select(r => TvBadgeList.RowIndent + r.Text(Count(r, progress), progress >= 0.5f)));
         // Centre reads lineInfo, so the meshes must reflect the text just filled before any offset
         // is worked out.
         left.ForceMeshUpdate(); right.ForceMeshUpdate();   // the glide reads this frame's positions
