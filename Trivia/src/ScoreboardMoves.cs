@@ -14,8 +14,8 @@ public static class ScoreboardMoves
 
     /// <summary>Which previously-shown players fell below the shown places — each as (row index, old place).</summary>
     public static List<(int Row, int OldPlace)> Fallen(IReadOnlyList<int> totalsBefore, int shown) =>
-        OrderBefore(totalsBefore).Take(shown).Select((player, row) => (player, row))
-            .Where(r => r.player >= shown).ToList();
+        OrderBefore(totalsBefore).Take(shown).Select((row, oldPlace) => (row, oldPlace))
+            .Where(r => r.row >= shown).ToList();
 
     /// <summary>Row indexes best first, join order breaking a tie — the order the shown rows displayed before this round.</summary>
     private static List<int> OrderBefore(IReadOnlyList<int> totalsBefore) =>

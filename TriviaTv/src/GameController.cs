@@ -305,8 +305,8 @@ public class GameController : MonoBehaviour
         }
         // Disconnected players are not waited for. An empty room passes All and ends the wager at
         // once.
-        var connected = players.Where(p => p.Value.Connected).All(p => wagers.ContainsKey(p.Key));
-        if (connected)
+        var allIn = players.Where(p => p.Value.Connected).All(p => wagers.ContainsKey(p.Key));
+        if (allIn)
         {
             Machine.Continue();
         }

@@ -295,11 +295,11 @@ public class GameView : MonoBehaviour
     {
         if (!countUp.HasValue) return;
 
-        var (from, to, since) = countUp.Value;
+        var (right, of, since) = countUp.Value;
         // This stays at 0 during the wait, so the line reads "0 of N" until the rows would have
         // started.
         var progress = Mathf.Clamp01((Time.unscaledTime - since - RevealRowsWait) / CountUpSeconds);
-        leftColumn.text = RightOf(Mathf.RoundToInt(from * EaseOut(progress)), to);
+        leftColumn.text = RightOf(Mathf.RoundToInt(right * EaseOut(progress)), of);
         if (progress >= 1) countUp = null;
     }
 
@@ -426,13 +426,13 @@ public class GameView : MonoBehaviour
     private void StartMoves(IReadOnlyList<ScoreboardLine> everyone, IReadOnlyList<ScoreboardLine> shown)
     {
         // Each player's total before this round is the starting board.
-        var board = everyone.Select(l => l.Total - l.RoundScore).ToList();
-        var froms = ScoreboardMoves.From(board, shown.Count);
+        var totalsBefore = everyone.Select(l => l.Total - l.RoundScore).ToList();
+        var froms = ScoreboardMoves.From(totalsBefore, shown.Count);
 
         scoreboardMotion.Start(
             shown.Select((line, i) => Moving(line, froms[i], shown.Count)),
-            ScoreboardMoves.Fallen(board, shown.Count)
-                .Select(f => Moving(everyone[f.Item1], f.Item2, shown.Count)));
+            ScoreboardMoves.Fallen(totalsBefore, shown.Count)
+                .Select(f => Moving(everyone[f.Row], f.OldPlace, shown.Count)));
     }
 
     private static TvScoreboardMotion.Row Moving(ScoreboardLine line, int from, int boardRows) => new(

@@ -108,13 +108,13 @@ public class TvAudio : MonoBehaviour
     /// The edition's own lobby music if it has one, else the regular one.
     async Awaitable<string> LobbyMusicAddress()
     {
-        var name = SettingsFiles.Edition;
-        if (name.IsRegular) return "LobbyMusic/regular";
-        var city = $"LobbyMusic/{name.Id}";
-        var locations = await Addressables.LoadResourceLocationsAsync(city, typeof(LobbyMusic)).ToAwaitable(this);
+        var edition = SettingsFiles.Edition;
+        if (edition.IsRegular) return "LobbyMusic/regular";
+        var address = $"LobbyMusic/{edition.Id}";
+        var locations = await Addressables.LoadResourceLocationsAsync(address, typeof(LobbyMusic)).ToAwaitable(this);
         // Only an edition with its own track uses its address; any other falls back to the regular
         // one.
-        return locations.Count > 0 ? city : "LobbyMusic/regular";
+        return locations.Count > 0 ? address : "LobbyMusic/regular";
     }
 
     /// Waits until the game's sounds have loaded.

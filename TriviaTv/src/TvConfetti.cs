@@ -86,10 +86,10 @@ public class TvConfetti
             if (alive <= 0) continue;
             // Thrown out first, then gravity takes over: a constant initial velocity alone
             // would coast upwards and off the top.
-            var fall = 1 - Mathf.Exp(-1.5f * alive);               // the throw: fast, then arrests.
+            var thrown = 1 - Mathf.Exp(-1.5f * alive);               // the throw: fast, then arrests.
             // The throw tends to Velocity / 1.5, so 900 px/s carries 600 px. The drop term
             // 225·t²/(1+t) gives 300 px at t = 2 and grows nearly linearly after.
-            var position = piece.Start + piece.Velocity * fall / 1.5f
+            var position = piece.Start + piece.Velocity * thrown / 1.5f
                 + Vector2.down * (Gravity / 4 * alive * alive / (1 + alive)); // gravity builds in.
             // Sways up to 30 px either side.
             position.x += Mathf.Sin(alive * piece.Flutter) * 30;

@@ -84,7 +84,7 @@ public class TvRowPop
         foreach (var t in rows.Select(r => r.Text).Distinct()) t.UpdateVertexData(TMP_VertexDataUpdateFlags.Vertices);
 
         // These follow row 0's timing.
-        foreach (var bar in others) bar.localScale = Vector3.one * ScaleAt(elapsed, 0);
+        foreach (var other in others) other.localScale = Vector3.one * ScaleAt(elapsed, 0);
     }
 
     static void ScaleLine(TMP_TextInfo info, int line, float scale)

@@ -63,11 +63,11 @@ public class TvScoreboardMotion
 
     public void Tick()
     {
-        if (startedAt is not float from) return;
+        if (startedAt is not float started) return;
         // t stays 0 for the first Wait seconds and then rises to 1 over Seconds. For example, 1.65
         // s after Start gives t = 0.5. Unscaled time keeps the motion running when the time scale
         // is changed.
-        float t = Mathf.Clamp01((Time.unscaledTime - from - Wait) / Seconds);
+        float t = Mathf.Clamp01((Time.unscaledTime - started - Wait) / Seconds);
         Apply(EaseInOut(t));
         if (t >= 1) Stop();
     }
@@ -109,13 +109,13 @@ public class TvScoreboardMotion
         for (int i = 0; i < rows.Count; i++)
         {
             var (text, badges, line) = RowAt(i);
-            bool host = rows[i].From < 0;   // spawned under the column, not glided out from beside it
-            Vector3 from = host ? UnderColumn(i) : Centre(rows[i].From);
+            bool newcomer = rows[i].From < 0;   // spawned under the column, not glided out from beside it
+            Vector3 from = newcomer ? UnderColumn(i) : Centre(rows[i].From);
             // The offset shrinks to zero as progress reaches 1, so every row ends on its own line.
             // It is converted into the text's local space because mesh vertices are local.
             var offset = (Vector2)text.transform.InverseTransformVector((from - Centre(i)) * (1 - progress));
             // A new row fades in as it glides up.
-            float opacity = host ? progress : 1f;
+            float opacity = newcomer ? progress : 1f;
             MoveLine(text.textInfo, line, offset, opacity);
             badges.Move(line, offset);
             badges.Scale(line, opacity);

@@ -88,17 +88,17 @@ public class HostCommentary
         if (moment == null)
             return null;
 
-        var questionLines = Clips(edition == "" ? null : edition + "-" + moment);
-        var lines = Clips(moment).Concat(questionLines).ToList();
+        var editionLines = Clips(edition == "" ? null : edition + "-" + moment);
+        var lines = Clips(moment).Concat(editionLines).ToList();
         if (lines.Count == 0)
             return null;
         if (moment != GameStart && moment != BeforeFinal && random.NextDouble() < SkipChance)
             return null;
 
         // The game's opening line comes from the edition's own clips while any are left unsaid.
-        var freshQuestion = questionLines.Where(c => !said.Contains(c)).ToList();
-        var fresh = moment == GameStart && freshQuestion.Count > 0
-            ? freshQuestion
+        var freshEdition = editionLines.Where(c => !said.Contains(c)).ToList();
+        var fresh = moment == GameStart && freshEdition.Count > 0
+            ? freshEdition
             : lines.Where(c => !said.Contains(c)).ToList();
         // Once every clip of a moment has been said, it stays silent until NewGame.
         if (fresh.Count == 0)
