@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -109,7 +110,7 @@ public class LobbyList : MonoBehaviour
     /// there's no VIP in the lobby.</summary>
     private string VipLine(IReadOnlyList<Lobby.Member> members)
     {
-        var vip = System.Linq.Enumerable.FirstOrDefault(members, m => m.Id == gameController.LobbyVip);
+        var vip = members.FirstOrDefault(m => m.Id == gameController.LobbyVip);
         // FirstOrDefault gives a default member when none matches, and its Id is null. noparse
         // stops a name's tags from being drawn as markup.
         return vip.Id == null ? "" : $"\n<size=60%><color={TvColours.Accent}><noparse>{vip.Name}</noparse></color> is VIP</size>";

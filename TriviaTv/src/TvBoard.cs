@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using Trivia.Contracts;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -40,19 +44,19 @@ public class TvBoard
     const float PanelGap = 46f;
     readonly RectTransform frame;
     readonly RectTransform strip;
-    readonly TMPro.TMP_Text answeredText;
+    readonly TMP_Text answeredText;
     /// <summary>When the tiles begin to pop in.</summary>
     const float TilesFrom = 0.3f;
 
     /// <summary>How far each tile is out from the one before it.</summary>
     const float TileStagger = 0.1f;
 
-    readonly System.Collections.Generic.List<Tile> tiles = new();
+    readonly List<Tile> tiles = new();
 
     /// <summary>
     /// Builds the frame, the answer tiles and the answered strip, all hidden until shown.
     /// </summary>
-    public TvBoard(RectTransform parent, TMPro.TMP_Text textStyle)
+    public TvBoard(RectTransform parent, TMP_Text textStyle)
     {
         var backing = TvShapes.NewImage("Frame", parent, TvColours.AccentFill, 40f);
         TvShapes.Raise(backing, TvColours.DeepAccent, 14f);
@@ -74,7 +78,7 @@ public class TvBoard
         strip.anchorMin = Vector2.zero; strip.anchorMax = new Vector2(1f, 0f);
         strip.offsetMin = new Vector2(Margin, StripBottom);
         strip.offsetMax = new Vector2(-Margin, StripBottom + StripHeight);
-        answeredText = TvShapes.NewText("Count", strip, textStyle, 42f, TvColours.MutedFill, TMPro.TextAlignmentOptions.Left);
+        answeredText = TvShapes.NewText("Count", strip, textStyle, 42f, TvColours.MutedFill, TextAlignmentOptions.Left);
         answeredText.richText = true;
         TvShapes.Stretch(answeredText.rectTransform);
         for (int i = 0; i < MaxPlayers; i++) answeredBadges.Add(new TvBadge(strip, textStyle));
@@ -99,12 +103,12 @@ public class TvBoard
     /// One badge per player, in the order given; in community rooms the badges are hidden and
     /// only the count is shown.
     /// </summary>
-    readonly System.Collections.Generic.List<TvBadge> answeredBadges = new();
+    readonly List<TvBadge> answeredBadges = new();
 
     // What the count is about, defaulted to "answered".
-    public void ShowAnswered(System.Collections.Generic.IReadOnlyList<(string Name, int Seat, bool Here)> players, string did = "answered")
+    public void ShowAnswered(IReadOnlyList<(string Name, int Seat, bool Here)> players, string did = "answered")
     {
-        int done = System.Linq.Enumerable.Count(players, p => p.Here);
+        int done = players.Count(p => p.Here);
         // Community mode is decided from the player count alone.
         bool community = RoomMode.IsCommunity(players.Count);
         for (int i = 0; i < answeredBadges.Count; i++)
@@ -149,14 +153,14 @@ public class TvBoard
 
     // How far the tiles need the panel to extend up from its bottom. The panel is sized to
     // its content: one row of tiles or more, depending on how many choices there are.
-    public float ShowTiles(System.Collections.Generic.IReadOnlyList<string> choices)
+    public float ShowTiles(IReadOnlyList<string> choices)
     {
         // Rounds up, so 5 choices need 3 rows. Tiles past the choice count are left as they were;
         // only Hide turns them all off.
-        int rows = (((System.Collections.Generic.IReadOnlyCollection<string>)choices).Count + Columns - 1) / Columns; // two a row
+        int rows = (choices.Count + Columns - 1) / Columns; // two a row
         // For 3 rows: 3 × 110 + 2 × 32 = 394.
         float stack = rows * TileHeight + (rows - 1) * TileGapY;
-        for (int i = 0; i < ((System.Collections.Generic.IReadOnlyCollection<string>)choices).Count; i++)
+        for (int i = 0; i < choices.Count; i++)
         {
             tiles[i].Text.text = choices[i];
             Place(tiles[i].Rect, i / Columns, i % Columns, stack);
@@ -183,14 +187,14 @@ public class TvBoard
         tile.offsetMax = new Vector2(column == 0 ? -TileGapX / 2 : -Margin, lift + TileHeight);
     }
 
-    class Tile { public RectTransform Rect; public TMPro.TMP_Text Text; }
+    class Tile { public RectTransform Rect; public TMP_Text Text; }
 
 
-    static Tile NewTile(RectTransform parent, int index, TMPro.TMP_Text textStyle)
+    static Tile NewTile(RectTransform parent, int index, TMP_Text textStyle)
     {
         // Index picks both the fill and the edge colour, so it must stay below
         // TvColours.Answers.Length.
-        var image = TvShapes.NewImage($"Tile {Trivia.Contracts.QuestionReplies.Letter(index)}", parent,
+        var image = TvShapes.NewImage($"Tile {QuestionReplies.Letter(index)}", parent,
             TvColours.Answers[index], 26f);
         TvShapes.Raise(image, TvColours.AnswerEdges[index], 12f);
 
@@ -200,11 +204,11 @@ public class TvBoard
         // The badge is centred 58 px in and 76 px wide, so it ends at 96; the label starts at 120,
         // leaving a 24 px gap.
         badge.rectTransform.anchoredPosition = new Vector2(58, 0);
-        var letter = TvShapes.NewText("Letter", badge.rectTransform, textStyle, 48, Color.white, TMPro.TextAlignmentOptions.Center);
-        letter.text = Trivia.Contracts.QuestionReplies.Letter(index);
+        var letter = TvShapes.NewText("Letter", badge.rectTransform, textStyle, 48, Color.white, TextAlignmentOptions.Center);
+        letter.text = QuestionReplies.Letter(index);
         TvShapes.Stretch(letter.rectTransform);
 
-        var label = TvShapes.NewText("Answer", image.rectTransform, textStyle, 56, TvColours.Black, TMPro.TextAlignmentOptions.Left);
+        var label = TvShapes.NewText("Answer", image.rectTransform, textStyle, 56, TvColours.Black, TextAlignmentOptions.Left);
         TvShapes.Stretch(label.rectTransform);
         label.rectTransform.offsetMin = new Vector2(120, 0);
         label.rectTransform.offsetMax = new Vector2(-20, 0);
