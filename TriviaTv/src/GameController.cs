@@ -74,7 +74,7 @@ public class GameController : MonoBehaviour
 
     [SerializeField] private HubClient hubClient;
     private TriviaQuestion[] questions;                                   // all the qestions for all rounds
-    private TriviaQuestion finalQuestion;           // the one question for 2nd to last and last place
+    private TriviaQuestion finalQuestion;           // the Final's one question
     private bool InFinal => Machine?.State is GameState.FinalIntro or GameState.FinalWager
         or GameState.FinalQuestion or GameState.FinalReveal;
 
